@@ -3,7 +3,6 @@ using DroneCharts.Shared.Constants.Application;
 using DroneCharts.Shared.Constants.Role;
 using DroneCharts.Application.Requests.Identity;
 using DroneCharts.Application.Responses.Identity;
-using DroneCharts.Shared.Constants.Localization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System;

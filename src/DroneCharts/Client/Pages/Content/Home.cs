@@ -1,21 +1,17 @@
 using Blazored.LocalStorage;
 using BytexDigital.Blazor.Components.CookieConsent;
 
+using DroneCharts.Application.Enums;
+using DroneCharts.Application.Extensions;
 using DroneCharts.Application.Features.FlightScenario.Queries.Abstraction;
-using DroneCharts.Application.Features.FlightScenario.Queries.Collisions.GetCollisionsForArea;
+using DroneCharts.Application.Features.FlightScenario.Queries.CaaRoutes.ParseCaaRoute;
 using DroneCharts.Application.Features.FlightScenario.Queries.Collisions.GetCollisionsForAreaFlight;
 using DroneCharts.Application.Features.FlightScenario.Queries.Collisions.GetCollisionsForLinearFlight;
-using DroneCharts.Application.Features.FlightScenario.Queries.Collisions.GetCollisionsForPoint;
 using DroneCharts.Application.Features.FlightScenario.Queries.Dropzone.GetDropzoneForAreaFlight;
 using DroneCharts.Application.Features.FlightScenario.Queries.Dropzone.GetDropzoneForLinearFlight;
-using DroneCharts.Application.Features.Maps.Queries.GetCzAviationData;
 using DroneCharts.Application.Features.Maps.Queries.GetElevationForPoint;
 using DroneCharts.Application.Models.Maps;
 using DroneCharts.Client.Extensions;
-using DroneCharts.Client.Infrastructure.AppConstants.ClaimTypes;
-using DroneCharts.Client.Infrastructure.AppConstants.Localization;
-using DroneCharts.Client.Infrastructure.AppConstants.Storage.Local;
-using DroneCharts.Client.Infrastructure.AppConstants.SuperAdmin;
 using DroneCharts.Client.Infrastructure.Authentication;
 using DroneCharts.Client.Infrastructure.Extensions;
 using DroneCharts.Client.Infrastructure.Managers.Identity.Account;
@@ -24,12 +20,7 @@ using DroneCharts.Client.Infrastructure.Managers.Identity.Users;
 using DroneCharts.Client.Infrastructure.Managers.Interceptors;
 using DroneCharts.Client.Infrastructure.Managers.Maps;
 using DroneCharts.Client.Infrastructure.Managers.Preferences;
-using DroneCharts.Client.Infrastructure.Routes;
 using DroneCharts.Client.Models;
-using DroneCharts.Client.Pages.Account;
-using DroneCharts.Client.Pages.Identity;
-using DroneCharts.Client.Pages.Regions.Region;
-using DroneCharts.Client.Pages.Uploaders;
 using DroneCharts.Client.Shared.Components;
 
 using DroneCharts.Domain.Enums;
@@ -1324,9 +1315,84 @@ public partial class Home : IAsyncDisposable
 
         await _dialogService.Show<ShowIntersectionsModal>(_localizer["Intersection details"], parameters, options).Result;
     }
+
+    private async Task ImportRoute()
+    {
+        var options = new DialogOptions() { CloseButton = true, MaxWidth = MaxWidth.Medium, FullWidth = true, BackdropClick = false };
+        var result = await _dialogService.Show<AddCaaRouteModal>(_localizer["Import route"], options).Result;
+        if (result.Canceled)
+        {
+            return;
+        }
+
+        var shape = await CreateShapeFromCaaRouteAsync((ParseCaaRouteQuery)result.Data);
+        if (shape == null)
+        {
+            _snackBar.Add(_localizer["The route does not have enough coordinates for its shape."], Severity.Error);
+            return;
+        }
+
+        _flightLayer.ShapesList.Add(shape);
+        await OnShapeAdded(shape);
+    }
+
+    /// <summary>
+    /// The flight shape of an imported route: the header line that the dialog recognised, or else the chosen shape
+    /// type with Altitude as its size in metres, gives a polygon through the points, a circle around the one point
+    /// or a band along the line. Null when there are too few points for the shape.
+    /// </summary>
+    private async Task<Shape> CreateShapeFromCaaRouteAsync(ParseCaaRouteQuery query)
+    {
+        var lines = (query.InputText ?? string.Empty).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var shapeType = query.InputShapeType;
+        double size = query.Altitude ?? 0;
+        if (!query.InputTextParsingFailed)
+        {
+            var header = Regex.Match(lines[0], @"^(?:Polygon|Kruh, poloměr: (\d*) m|Linie, šířka pásma: (\d*) m)$");
+            shapeType = header.Groups[1].Success ? InputShapeType.Circle : header.Groups[2].Success ? InputShapeType.Line : InputShapeType.Polygon;
+            size = double.Parse("0" + header.Groups[1].Value + header.Groups[2].Value, CultureInfo.InvariantCulture);
+            lines = lines.Skip(1).ToArray();
+        }
+
+        var coordinates = lines.Select(ParseCoordinate).Where(i => i != null).ToList();
+        if (shapeType == InputShapeType.Polygon)
+        {
+            if (coordinates.Count < 3)
+            {
+                return null;
+            }
+            var polygon = new Polygon();
+            coordinates.Add(coordinates.First());
+            polygon.Coordinates.Values.Add(coordinates);
+            return polygon;
+        }
+
+        var isCircle = shapeType == InputShapeType.Circle;
+        if (coordinates.Count < (isCircle ? 1 : 2))
+        {
+            return null;
+        }
+        var axis = new Shape { GeometryType = isCircle ? GeometryTypes.Point : GeometryTypes.LineString };
+        axis.Coordinates.Values.Add(isCircle ? coordinates.Take(1).ToList() : coordinates);
+        return Shape.FromWkt(GeometryExtensions.BufferInMetres(await axis.AsWktAsync(), isCircle ? size : size / 2, true, !isCircle));
+    }
     #endregion [  UI interactions  ]
 
     #region  [  Map interactions  ]
+    private async Task OnMapClicked(OpenLayers.Blazor.Coordinate coordinate)
+    {
+        if (_setLocationModeEnabled)
+        {
+            // the clicked point becomes the homepoint, as if the browser reported it
+            SuccessGeolocationCallbackWithMarker(new GeolocationPosition { Coords = new GeolocationCoordinates { Latitude = coordinate.Latitude, Longitude = coordinate.Longitude } });
+            await DisableUpdateLocationModeAsync();
+        }
+        else
+        {
+            await CloseIdentification();
+        }
+    }
+
     private async Task ShapeHover(Shape shape)
     {
     }

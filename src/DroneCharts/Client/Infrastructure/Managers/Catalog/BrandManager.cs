@@ -1,0 +1,10 @@
+namespace DroneCharts.Client.Infrastructure.Managers.Catalog.Brand
+{
+    public interface IBrandManager
+    {
+    }
+
+    public class BrandManager : IBrandManager
+    {
+    }
+}

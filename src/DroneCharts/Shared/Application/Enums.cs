@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace DroneCharts.Application.Enums
+{
+    public enum InputShapeType
+    {
+        [Display(Name = "Polygon")] Polygon,
+        [Display(Name = "Circle")] Circle,
+        [Display(Name = "Line")] Line
+    }
+}
