@@ -430,6 +430,9 @@ public partial class Home : IAsyncDisposable
                 Visibility = false,
                 RaiseShapeEvents = false
             });
+
+            // the drawers list the layers just added
+            StateHasChanged();
         }
 
         await base.OnAfterRenderAsync(firstRender);
@@ -608,6 +611,8 @@ public partial class Home : IAsyncDisposable
         //closing pannel
         _identificationPanelExpanded = false;
 
+        // a hot key calls this outside of any event of the page
+        StateHasChanged();
     }
     #endregion [  Part : Drawer & menu handling  ]
 
