@@ -3,6 +3,7 @@ using DroneCharts.Client.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,11 +20,21 @@ namespace DroneCharts.Tests;
 /// <summary>The server on a free local port, as the start command runs it.</summary>
 public class ServerFixture : WebApplicationFactory<Program>
 {
-    public ServerFixture()
+    private readonly bool _autoConfirmEmail;
+
+    public ServerFixture() : this(true)
     {
+    }
+
+    internal ServerFixture(bool autoConfirmEmail)
+    {
+        _autoConfirmEmail = autoConfirmEmail;
         UseKestrel(0);
         StartServer();
     }
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder) =>
+        builder.UseSetting("Registration:AutoConfirmEmail", _autoConfirmEmail.ToString());
 
     public string Address => ClientOptions.BaseAddress.ToString();
 }
@@ -49,6 +60,7 @@ public class ClientContext : BunitContext
         Services.AddClientServices(server.Address);
         Services.AddSingleton<NavigationManager>(new ServerNavigationManager(server.Address));
         Services.AddSingleton<IGeolocationService>(Geolocation);
+        JSInterop.AddInvocationHandler(new BrowserStorage(JSInterop));
         Services.AddSingleton<IBrowserViewportService, DesktopViewport>();
     }
 
@@ -62,6 +74,17 @@ public class ClientContext : BunitContext
             NotifyLocationChanged(false);
         }
     }
+}
+
+/// <summary>The test browser's local storage: an item reads as its last setItem.</summary>
+public class BrowserStorage : JSRuntimeInvocationHandlerBase<string>
+{
+    private readonly BunitJSInterop _interop;
+
+    public BrowserStorage(BunitJSInterop interop) : base(i => i.Identifier == "localStorage.getItem", false) => _interop = interop;
+
+    protected override Task<string> HandleAsync(JSRuntimeInvocation invocation) =>
+        Task.FromResult((string)_interop.Invocations["localStorage.setItem"].LastOrDefault(i => Equals(i.Arguments[0], invocation.Arguments[0])).Arguments?[1]);
 }
 
 /// <summary>The test's browser window: a desktop one.</summary>
