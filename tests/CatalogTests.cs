@@ -2,6 +2,7 @@ using Bunit;
 using DroneCharts.Application.Requests.Identity;
 using DroneCharts.Client;
 using DroneCharts.Client.Pages.Catalog;
+using DroneCharts.Domain.Entities.Catalog;
 using DroneCharts.Shared.Wrapper;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -77,7 +78,7 @@ public class CatalogTests
     }
 
     [Fact]
-    public async Task TheServerStoresAnUploadInItsDronesFolderAndRefusesABrandWithoutAName()
+    public async Task TheServerStoresAnUploadAsAProductsImageAndRefusesABrandWithoutAName()
     {
         var http = _server.CreateClient();
         var upload = await http.PostAsJsonAsync("api/v1/uploads", new { DroneCMac = "AA:BB:CC", Data = Png, Extension = ".png" });
@@ -85,6 +86,8 @@ public class CatalogTests
 
         Assert.Matches("^uploads/AA%3ABB%3ACC/[0-9a-f]{32}\\.png$", url);
         Assert.Equal(Png, await http.GetByteArrayAsync(url));
+        await new ProductItemService(http).ChangeImageAsync("2", url);
+        Assert.Equal(url, (await http.GetFromJsonAsync<ProductItemDto>("api/v1/products/2")).Image);
 
         var brand = await http.PostAsJsonAsync("api/v1/brands", new { Name = "" });
         Assert.Equal(HttpStatusCode.BadRequest, brand.StatusCode);
