@@ -4,8 +4,6 @@ using DroneCharts.Client;
 using DroneCharts.Client.Pages.Catalog;
 using DroneCharts.Domain.Entities.Catalog;
 using DroneCharts.Shared.Wrapper;
-using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using System.Net;
 using System.Net.Http.Json;
@@ -20,14 +18,6 @@ public class CatalogTests
 
     public CatalogTests(ServerFixture server) => _server = server;
 
-    private static IRenderedComponent<App> OpenCatalog(ClientContext context)
-    {
-        var app = context.Render<App>();
-        app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo("/catalog"));
-        app.WaitForAssertion(() => Assert.Contains("Survey kit", app.Markup));
-        return app;
-    }
-
     /// <summary>Clicks the button in the catalog's row that shows <paramref name="text"/>; its handler waits for the dialog that it opens.</summary>
     private static void Click(IRenderedComponent<App> app, string text) =>
         _ = app.FindAll("tr, .mud-stack").First(i => i.TextContent.Contains(text)).QuerySelector("button").ClickAsync(new());
@@ -36,7 +26,7 @@ public class CatalogTests
     public async Task EditingAProductShowsItsDroneAndSavingStoresIt()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenCatalog(context);
+        var app = context.Open("/catalog", "Survey kit");
 
         Click(app, "Inspection kit");
         app.WaitForAssertion(() => Assert.Contains("Drone: Mavic 3 Enterprise (60:60:1F:A1:B2:C3)", app.Markup));
@@ -53,7 +43,7 @@ public class CatalogTests
     public async Task AProductWhoseDroneIsUnknownShowsItsAddress()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenCatalog(context);
+        var app = context.Open("/catalog", "Survey kit");
 
         Click(app, "Training kit");
         app.WaitForAssertion(() => Assert.Contains("Drone: 00:11:22:33:44:55", app.Markup));
@@ -63,7 +53,7 @@ public class CatalogTests
     public async Task ABrandIsAddedAndOneWithoutANameIsRefused()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenCatalog(context);
+        var app = context.Open("/catalog", "Survey kit");
 
         _ = app.FindComponents<MudButton>().First(i => i.Markup.Contains("Add brand")).Find("button").ClickAsync(new());
         app.WaitForAssertion(() => Assert.Contains("Save", app.FindComponent<MudDialogProvider>().Markup));

@@ -13,13 +13,6 @@ public class MapPageTests
 
     public MapPageTests(ServerFixture server) => _server = server;
 
-    private static IRenderedComponent<App> OpenMap(ClientContext context)
-    {
-        var app = context.Render<App>();
-        app.WaitForAssertion(() => Assert.Contains("CZ HOP 150", app.Markup));
-        return app;
-    }
-
     private static Map Map(IRenderedComponent<App> app) => app.FindComponent<OpenStreetMap>().Instance;
 
     private static bool[] DrawersOpen(IRenderedComponent<App> app) => app.FindComponents<MudDrawer>().Select(i => i.Instance.Open).ToArray();
@@ -31,7 +24,7 @@ public class MapPageTests
     public async Task MapPageShowsItsDrawersLayersAndTheRoundButtonCyclesThem()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
 
         Assert.Contains("Flight planning", app.Markup);
         Assert.Contains("Geographic zones", app.Markup);
@@ -51,7 +44,7 @@ public class MapPageTests
     public async Task LayersAreToggledAllByGroupAndOneByOne()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
         var layers = Map(app).LayersList.Where(i => i.Id != null).ToList();
 
         // the flight's own vector layers are visible, so the first toggle hides everything
@@ -78,7 +71,7 @@ public class MapPageTests
     public async Task LongPressListsTheZonesOfVisibleLayersAndAMapClickClosesThem()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
         await ClickAsync(app, "Toggle all");
         await ClickAsync(app, "Toggle all");
 
@@ -100,7 +93,7 @@ public class MapPageTests
     public async Task GpsSetsTheHomepointWithItsElevationAndRecomputesTheDynamicLayer()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
 
         await ClickAsync(app, "GPS");
         app.WaitForAssertion(() => Assert.Matches(@"\d+(\.\d)? m AMSL", app.Markup));
@@ -122,7 +115,7 @@ public class MapPageTests
     public async Task SetLocationModeHidesZonesAndAMapClickSetsTheHomepoint()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
         var map = Map(app);
         map.LayersList.Single(i => i.Id == "hop-cz").Visibility = true;
 
@@ -140,7 +133,7 @@ public class MapPageTests
     public async Task HotKeysCycleTheDrawersAndCentreTheMapOnTheBrowsersPosition()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
         context.Geolocation.Position.Coords = new() { Latitude = 49.5, Longitude = 15.5 };
 
         await context.PressHotKeyAsync(app, "KeyM");
@@ -153,7 +146,7 @@ public class MapPageTests
     public async Task CookiePreferencesAreShownAndKept()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
 
         // the hot key's handler waits for the dialog to close
         var pressed = context.PressHotKeyAsync(app, "KeyG");
@@ -169,7 +162,7 @@ public class MapPageTests
     public async Task TheAppBarShowsTheLogo()
     {
         await using var context = new ClientContext(_server);
-        var app = OpenMap(context);
+        var app = context.Open("/", "CZ HOP 150");
 
         var logo = app.FindComponent<MudAppBar>().FindComponent<BlazorHeroLogo>();
         Assert.Contains("viewBox=\"0 0 500 500\"", logo.Markup);

@@ -43,20 +43,13 @@ public class RouteImportTests
     private static IElement AddButton(IRenderedComponent<AddCaaRouteModal> dialog) =>
         dialog.FindComponents<MudButton>().Single(i => i.Markup.Contains("Add")).Find("button");
 
-    private static async Task<IRenderedComponent<App>> OpenMapAsync(ClientContext context)
-    {
-        var app = context.Render<App>();
-        app.WaitForAssertion(() => Assert.Contains("CZ HOP 150", app.Markup));
-        return await Task.FromResult(app);
-    }
-
     private static Layer Layer(IRenderedComponent<App> app, int index) => app.FindComponents<Layer>()[index].Instance;
 
     [Fact]
     public async Task AnImportedPolygonIsAFlightWithItsDropzoneCollisionsAndDetails()
     {
         await using var context = new ClientContext(_server);
-        var app = await OpenMapAsync(context);
+        var app = context.Open("/", "CZ HOP 150");
 
         var dialog = await OpenImportAsync(app, Square);
         Assert.False(AddButton(dialog).HasAttribute("disabled"));
@@ -89,7 +82,7 @@ public class RouteImportTests
     public async Task TheHeaderOrTheChosenTypeGivesTheShape(string text, InputShapeType? chosen, int? size, int metres)
     {
         await using var context = new ClientContext(_server);
-        var app = await OpenMapAsync(context);
+        var app = context.Open("/", "CZ HOP 150");
         var dialog = await OpenImportAsync(app, text);
         if (chosen != null)
         {
@@ -127,7 +120,7 @@ public class RouteImportTests
     public async Task ALineThatIsNoCoordinateKeepsAddDisabled()
     {
         await using var context = new ClientContext(_server);
-        var app = await OpenMapAsync(context);
+        var app = context.Open("/", "CZ HOP 150");
 
         var dialog = await OpenImportAsync(app, "Polygon\n50.1060N 14.2630E\nsomewhere near Prague");
         Assert.True(dialog.Instance.ParseCaaRouteModel.InputTextHasWrongCoordinates);

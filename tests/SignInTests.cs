@@ -2,8 +2,6 @@ using Bunit;
 using DroneCharts.Application.Responses.Identity;
 using DroneCharts.Client;
 using DroneCharts.Shared.Wrapper;
-using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using System.Net;
 using System.Net.Http.Json;
@@ -16,14 +14,6 @@ public class SignInTests
     private readonly ServerFixture _server;
 
     public SignInTests(ServerFixture server) => _server = server;
-
-    private static IRenderedComponent<App> Open(ClientContext context, string page)
-    {
-        var app = context.Render<App>();
-        app.InvokeAsync(() => context.Services.GetRequiredService<NavigationManager>().NavigateTo(page));
-        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll("form")));
-        return app;
-    }
 
     /// <summary>Types into the form's text fields, in their order, and submits it.</summary>
     private static async Task SubmitAsync(IRenderedComponent<App> app, params string[] values)
@@ -43,7 +33,7 @@ public class SignInTests
     public async Task RegisteringShowsSuccessAndTheSameEmailAgainIsRefused()
     {
         await using var context = new ClientContext(_server);
-        var app = Open(context, "/register");
+        var app = context.Open("/register", "Confirm password");
 
         await SubmitAsync(app, "pilot@example.com", "Secret1!", "Secret1!");
         AssertSnackbar(app, "Registration was successful");
@@ -56,7 +46,7 @@ public class SignInTests
     {
         await _server.CreateClient().PostAsJsonAsync("api/identity/register", new { Email = "ops@example.com", Password = "Secret1!", ConfirmPassword = "Secret1!", Role = "Admin" });
         await using var context = new ClientContext(_server);
-        var app = Open(context, "/login");
+        var app = context.Open("/login", "Sign in");
 
         await SubmitAsync(app, "ops@example.com", "wrong");
         AssertSnackbar(app, "Invalid e-mail or password.");
@@ -82,7 +72,7 @@ public class SignInTests
     {
         await using var server = new ServerFixture(autoConfirmEmail: false);
         await using var context = new ClientContext(server);
-        var app = Open(context, "/register");
+        var app = context.Open("/register", "Confirm password");
         await SubmitAsync(app, "new@example.com", "Secret1!", "Secret1!");
         AssertSnackbar(app, "requires email confirmation");
 

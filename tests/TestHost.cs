@@ -9,6 +9,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
+using DroneCharts.Client;
 using DroneCharts.Client.Models;
 using Microsoft.JSInterop;
 using MudBlazor;
@@ -62,6 +63,15 @@ public class ClientContext : BunitContext
         Services.AddSingleton<IGeolocationService>(Geolocation);
         JSInterop.AddInvocationHandler(new BrowserStorage(JSInterop));
         Services.AddSingleton<IBrowserViewportService, DesktopViewport>();
+    }
+
+    /// <summary>The app at <paramref name="page"/>, once its markup shows <paramref name="shown"/>.</summary>
+    public IRenderedComponent<App> Open(string page, string shown)
+    {
+        var app = Render<App>();
+        app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo(page));
+        app.WaitForAssertion(() => Assert.Contains(shown, app.Markup));
+        return app;
     }
 
     private class ServerNavigationManager : NavigationManager
