@@ -79,6 +79,7 @@ public class RouteImportTests
     [InlineData("50.1060 14.2630\n50.1060 14.2700\n50.1110 14.2700", InputShapeType.Polygon, null, 0)]
     [InlineData("50.1088 14.2665", InputShapeType.Circle, 150, 150)]
     [InlineData("14.2665E 50.1088N\n14.2765E 50.1088N", InputShapeType.Line, 80, 80)]
+    [InlineData("Polygon\n50,1100N 14,2500E\n50,1100N 14,2800E\n50,0950N 14,2800E", null, null, 0)]
     public async Task TheHeaderOrTheChosenTypeGivesTheShape(string text, InputShapeType? chosen, int? size, int metres)
     {
         await using var context = new ClientContext(_server);

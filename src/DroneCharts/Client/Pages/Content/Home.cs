@@ -1478,8 +1478,8 @@ public partial class Home : IAsyncDisposable
             return null;
         }
 
-        double lat = double.Parse(coord1, NumberStyles.AllowDecimalPoint);
-        double lon = double.Parse(coord2, NumberStyles.AllowDecimalPoint);
+        double lat = double.Parse(coord1.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+        double lon = double.Parse(coord2.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
 
         if (isSouthinLatLon.Contains(prefix1) || isSouthinLatLon.Contains(suffix1))
         {
