@@ -83,6 +83,11 @@ public class MapPageTests
         Assert.Contains(cards, i => i.Contains("CTR grid - max výška"));
         Assert.Contains(cards, i => i.Contains("ATZ grid - max výška"));
         Assert.Contains(cards, i => i.Contains("op-nature-simplified (#81)"));
+        // an outline-only style: the card is bordered and has no background colour
+        var outlined = context.Render<FeatureIdentification>(p => p
+            .Add(i => i.Pair, app.FindComponent<FeatureIdentification>().Instance.Pair)
+            .Add(i => i.StyleOptions, new StyleOptions { Stroke = new() { Color = "#888888" } }));
+        Assert.Contains("border: 2px solid #888888; border-radius: 5px; background: ;", outlined.Find("div").GetAttribute("style"));
 
         await app.Find("div.card").ClickAsync(new());
         Assert.False(DrawersOpen(app)[2]);

@@ -66,6 +66,7 @@ public class RouteImportTests
         var details = app.WaitForComponent<ShowIntersectionsModal>();
         Assert.Contains("Route intersections", app.Markup);
         Assert.Contains("Kralupy nad Vltavou", details.Markup);
+        Assert.Equal(details.FindAll("thead th").Count, details.Find("tbody tr").QuerySelectorAll("td").Length);
 
         await app.FindComponents<MudButton>().First(i => i.Markup.Contains("Vyčistit")).Find("button").ClickAsync(new());
         Assert.Empty(Layer(app, 0).ShapesList);

@@ -98,7 +98,8 @@ namespace DroneCharts.Client.Pages.Authentication
                 var format = "image/png";
                 var imageFile = await e.File.RequestImageFileAsync(format, 300, 300);
                 var buffer = new byte[imageFile.Size];
-                await imageFile.OpenReadStream().ReadAsync(buffer);
+                await using var stream = imageFile.OpenReadStream();
+                await stream.ReadExactlyAsync(buffer);
                 context.ProfilePictureDataURL = $"data:{format};base64,{Convert.ToBase64String(buffer)}";
                 context.Extension = extension;
             }

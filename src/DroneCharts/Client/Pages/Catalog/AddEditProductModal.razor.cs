@@ -68,7 +68,8 @@ namespace DroneCharts.Client.Pages.Catalog
                 var format = "image/png";
                 var imageFile = await e.File.RequestImageFileAsync(format, 480, 480);
                 var buffer = new byte[imageFile.Size];
-                await imageFile.OpenReadStream().ReadAsync(buffer);
+                await using var stream = imageFile.OpenReadStream();
+                await stream.ReadExactlyAsync(buffer);
                 base.PrepareModel();
 
 
@@ -87,7 +88,7 @@ namespace DroneCharts.Client.Pages.Catalog
 
                 await ProductItemService.ChangeImageAsync(Model.Id.ToString(), Image);
 
-                OnValidSubmitAsync();
+                await OnValidSubmitAsync();
             }
         }
         #endregion Methods

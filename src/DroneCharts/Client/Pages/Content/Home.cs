@@ -645,6 +645,12 @@ public partial class Home : IAsyncDisposable
 
     private async Task SetUpdateLocationModeAsync()
     {
+        if (_setLocationModeEnabled)
+        {
+            // the layers are hidden already; their visibility was kept when the mode began
+            return;
+        }
+
         _setLocationModeEnabled = true;
         _snackBar.Add("Kliknutím do mapy nastavíte homepoint", Severity.Info, config =>
         {

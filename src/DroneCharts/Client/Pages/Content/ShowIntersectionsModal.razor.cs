@@ -245,24 +245,8 @@ namespace DroneCharts.Client.Pages.Content
 
 		private void RenderTableHeader(RenderTreeBuilder builder)
 		{
-			builder.OpenComponent<MudTh>(0);
-			builder.AddAttribute(1, "ChildContent", (RenderFragment)(cell => cell.AddContent(2, "Nr")));
-			builder.CloseComponent();
-
 			builder.OpenComponent<MudTh>(3);
 			builder.AddAttribute(4, "ChildContent", (RenderFragment)(cell => cell.AddContent(5, "Sign")));
-			builder.CloseComponent();
-
-			builder.OpenComponent<MudTh>(6);
-			builder.AddAttribute(7, "ChildContent", (RenderFragment)(cell => cell.AddContent(8, "Name")));
-			builder.CloseComponent();
-
-			builder.OpenComponent<MudTh>(9);
-			builder.AddAttribute(10, "ChildContent", (RenderFragment)(cell => cell.AddContent(11, "Position")));
-			builder.CloseComponent();
-
-			builder.OpenComponent<MudTh>(12);
-			builder.AddAttribute(13, "ChildContent", (RenderFragment)(cell => cell.AddContent(14, "Molar mass")));
 			builder.CloseComponent();
 		}
 

@@ -94,8 +94,8 @@ public class FeatureIdentification : ComponentBase
         _styles.Add("text-align", "center");
         _styles.Add("border", $"2px solid {StyleOptions.Stroke.Color}");
         _styles.Add("border-radius", "5px");
-        // A null fill gives "background: ;", which browsers ignore as an invalid declaration.
-        _styles.Add("background", StyleOptions.Fill.Color ?? "");
+        // A missing fill or fill colour gives "background: ;", which browsers ignore as an invalid declaration.
+        _styles.Add("background", StyleOptions.Fill?.Color ?? "");
 
         // For example, a stroke of "#f00" yields "border: 2px solid #f00;" in the joined string.
         _styleString = string.Join(" ", _styles.Select(i => $"{i.Key}: {i.Value};"));
