@@ -68,7 +68,7 @@ namespace DroneCharts.Client.Pages.Catalog
                 var format = "image/png";
                 var imageFile = await e.File.RequestImageFileAsync(format, 480, 480);
                 var buffer = new byte[imageFile.Size];
-                await using var stream = imageFile.OpenReadStream();
+                await using var stream = imageFile.OpenReadStream(imageFile.Size);
                 await stream.ReadExactlyAsync(buffer);
                 base.PrepareModel();
 
