@@ -42,15 +42,15 @@ public class BlazorHeroLogo : ComponentBase
     /// Renders a single MudIcon. The sequence numbers 0 to 4 must stay fixed and unique, because
     /// the render diff matches frames by sequence number.
     /// </summary>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<global::MudBlazor.MudIcon>(0);
-        __builder.AddComponentParameter(1, "Icon", (object) global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CustomIcons.BlazorHero));
-        __builder.AddComponentParameter(2, "Size", (object) global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Size>(global::MudBlazor.Size.Large));
+        builder.OpenComponent<MudIcon>(0);
+        builder.AddComponentParameter(1, "Icon", CustomIcons.BlazorHero);
+        builder.AddComponentParameter(2, "Size", Size.Large);
         // This sets a 500 by 500 coordinate space for the icon. With the default Style each unit
         // draws at 0.2px (100px / 500).
-        __builder.AddComponentParameter(3, "ViewBox", (object)"0 0 500 500");
-        __builder.AddComponentParameter(4, "Style", (object) global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Style));
-        __builder.CloseComponent();
+        builder.AddComponentParameter(3, "ViewBox", "0 0 500 500");
+        builder.AddComponentParameter(4, "Style", Style);
+        builder.CloseComponent();
     }
 }

@@ -37,7 +37,7 @@ public class ExtendedAttributes : ComponentBase
     /// This renders no markup at all, so placing the component adds nothing to the page. Anything
     /// shown for extra attributes has to be emitted here.
     /// </summary>
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
     }
 }

@@ -50,14 +50,14 @@ public class FeatureIdentification : ComponentBase
 
     private Dictionary<string, string> _styles = new();
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "style", _styleString);
-        __builder.OpenElement(2, "p");
-        __builder.AddContent(3, GetDescription(Pair));
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "style", _styleString);
+        builder.OpenElement(2, "p");
+        builder.AddContent(3, GetDescription(Pair));
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     /// <summary>
