@@ -773,7 +773,7 @@ public partial class Home : IAsyncDisposable
 
         if (layer == "ctr-parsed")
         {
-            var grid_r = (int)((JsonElement)properties["grid_r"]).GetInt32();
+            var grid_r = ((JsonElement)properties["grid_r"]).GetInt32();
 
             styleOptions.Stroke = new StyleOptions.StrokeOptions()
             {
@@ -801,7 +801,7 @@ public partial class Home : IAsyncDisposable
         }
         else if (layer == "atz-parsed")
         {
-            var grid_r = (int)((JsonElement)properties["max_alt_m"]).GetInt32();
+            var max_alt_m = ((JsonElement)properties["max_alt_m"]).GetInt32();
 
             styleOptions.Stroke = new StyleOptions.StrokeOptions()
             {
@@ -811,7 +811,7 @@ public partial class Home : IAsyncDisposable
 
             styleOptions.Fill = new StyleOptions.FillOptions()
             {
-                Color = GetColorForAltitude(grid_r)
+                Color = GetColorForAltitude(max_alt_m)
             };
 
             if (_map.Zoom >= zoomThreshold)
@@ -823,7 +823,7 @@ public partial class Home : IAsyncDisposable
                     Font = "12px Verdana",
                     Fill = new StyleOptions.FillOptions { Color = "black" },
                     Stroke = new StyleOptions.StrokeOptions { Color = "black", Width = 0.5 },
-                    Text = $"{grid_r}"
+                    Text = $"{max_alt_m}"
                 };
             }
         }
@@ -926,7 +926,7 @@ public partial class Home : IAsyncDisposable
         }
         else if (layer == "cz-arc-500")
         {
-            var arc = (string)((JsonElement)properties["arc"]).GetString();
+            var arc = ((JsonElement)properties["arc"]).GetString();
             styleOptions.Stroke = new StyleOptions.StrokeOptions()
             {
                 Color = "#ff00ff",
@@ -955,7 +955,7 @@ public partial class Home : IAsyncDisposable
         }
         else if (layer == "cz-grc-25")
         {
-            var grc = (int)((JsonElement)properties["grc_row"]).GetInt32();
+            var grc = ((JsonElement)properties["grc_row"]).GetInt32();
             styleOptions.Stroke = new StyleOptions.StrokeOptions()
             {
                 Color = "#ff00ff",
@@ -996,7 +996,7 @@ public partial class Home : IAsyncDisposable
         }
         else if (layer == "op-nature-simplified")
         {
-            var ochrana = (string)((JsonElement)properties["ochrana"]).GetString();
+            var ochrana = ((JsonElement)properties["ochrana"]).GetString();
             styleOptions.Stroke = new StyleOptions.StrokeOptions()
             {
                 Color = "#ff944d",
@@ -1053,7 +1053,7 @@ public partial class Home : IAsyncDisposable
         }
         else if (layer == "lkaa-ndz")
         {
-            var name = (string)((JsonElement)properties["name"]).GetString();
+            var name = ((JsonElement)properties["name"]).GetString();
             styleOptions.Stroke = new StyleOptions.StrokeOptions()
             {
                 Color = "#888888",
