@@ -1464,13 +1464,11 @@ public partial class Home : IAsyncDisposable
     {
         var match = _coordRegex.Match(line);
 
-        bool isLatLon = false;
+        bool isLonLat = false;
 
-        string[] isSouthinLatLon = { "S", "s", "W", "w", "-" };
-        string[] isSouthinLon = { "W", "w", "E", "e" };
-        string[] isSouthinLat = { "N", "n", "S", "s" };
-        string[] isSouthin = { "N", "n", "S", "s" };
-        string[] isSouthout = { "W", "w", "E", "e" };
+        string[] negativeMarkers = { "S", "s", "W", "w", "-" };
+        string[] longitudeMarkers = { "W", "w", "E", "e" };
+        string[] latitudeMarkers = { "N", "n", "S", "s" };
 
         string prefix1 = match.Groups[1].Value;
         string coord1 = match.Groups[2].Value;
@@ -1484,36 +1482,36 @@ public partial class Home : IAsyncDisposable
             return null;
         }
 
-        double lat = double.Parse(coord1.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
-        double lon = double.Parse(coord2.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+        double value1 = double.Parse(coord1.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+        double value2 = double.Parse(coord2.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
 
-        if (isSouthinLatLon.Contains(prefix1) || isSouthinLatLon.Contains(suffix1))
+        if (negativeMarkers.Contains(prefix1) || negativeMarkers.Contains(suffix1))
         {
-            lat = -lat;
+            value1 = -value1;
         }
-        if (isSouthinLatLon.Contains(prefix2) || isSouthinLatLon.Contains(suffix2))
+        if (negativeMarkers.Contains(prefix2) || negativeMarkers.Contains(suffix2))
         {
-            lon = -lon;
+            value2 = -value2;
         }
 
-        if (isSouthinLon.Contains(prefix1) || isSouthinLon.Contains(suffix1) || isSouthinLat.Contains(prefix2) || isSouthinLat.Contains(suffix2))
+        if (longitudeMarkers.Contains(prefix1) || longitudeMarkers.Contains(suffix1) || latitudeMarkers.Contains(prefix2) || latitudeMarkers.Contains(suffix2))
         {
             // LonLat
-            isLatLon = true;
+            isLonLat = true;
         }
-        else if (isSouthin.Contains(prefix1) || isSouthin.Contains(suffix1) || isSouthout.Contains(prefix2) || isSouthout.Contains(suffix2))
+        else if (latitudeMarkers.Contains(prefix1) || latitudeMarkers.Contains(suffix1) || longitudeMarkers.Contains(prefix2) || longitudeMarkers.Contains(suffix2))
         {
             // LatLon
-            isLatLon = false;
+            isLonLat = false;
         }
 
-        if (isLatLon)
+        if (isLonLat)
         {
-            return new OpenLayers.Blazor.Coordinate(lat, lon);
+            return new OpenLayers.Blazor.Coordinate(value1, value2);
         }
         else
         {
-            return new OpenLayers.Blazor.Coordinate(lon, lat);
+            return new OpenLayers.Blazor.Coordinate(value2, value1);
         }
 
     }
