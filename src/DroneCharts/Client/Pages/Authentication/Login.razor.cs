@@ -17,7 +17,7 @@ namespace DroneCharts.Client.Pages.Authentication
 {
     public partial class Login
     {
-        private readonly DroneCharts.Application.Requests.Identity.TokenRequest _tokenModel = new();
+        private readonly TokenRequest _tokenModel = new();
         private bool _passwordVisibility;
         private InputType _passwordInput = InputType.Password;
         private string _passwordInputIcon = Icons.Material.Filled.VisibilityOff;

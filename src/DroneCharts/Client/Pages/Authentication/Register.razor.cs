@@ -17,7 +17,7 @@ namespace DroneCharts.Client.Pages.Authentication
     public partial class Register
     {
 
-        private DroneCharts.Application.Requests.Identity.RegisterUserCommand context = new() { Role = Roles.User };
+        private RegisterUserCommand context = new() { Role = Roles.User };
 
         private bool _passwordVisibility;
         private InputType _passwordInput = InputType.Password;

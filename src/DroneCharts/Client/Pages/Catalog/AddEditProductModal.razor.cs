@@ -84,9 +84,7 @@ namespace DroneCharts.Client.Pages.Catalog
                 
                 var response = await HttpConnector.PostFileAsync(new UploadRequest { DroneCMac = path, Data = buffer, UploadType = DroneCharts.Shared.Enums.UploadType.Product, Extension = extension },Globals.ClientEndPoints.Uploads.Upload());
                 var result = await response.ContentAs<DroneCharts.Application.Requests.Identity.UploadResponse>();
-                var Image = result.Message;
-
-                await ProductItemService.ChangeImageAsync(Model.Id.ToString(), Image);
+                await ProductItemService.ChangeImageAsync(Model.Id.ToString(), result.Message);
 
                 await OnValidSubmitAsync();
             }
